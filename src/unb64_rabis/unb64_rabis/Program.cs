@@ -101,10 +101,10 @@ namespace unb64_rabis
                         string result = enc.GetString(data);
 
                         // write to a different file
-                        File.WriteAllText(dest + "\\" + Path.GetFileName(file) + ".xml", result, enc);
+                        File.WriteAllText(dest + Path.DirectorySeparatorChar + Path.GetFileName(file) + ".xml", result, enc);
 
                         Console.WriteLine("File " + file + " processed successfully");
-                        Console.WriteLine("Output file: " + dest + "\\" + Path.GetFileName(file) + ".xml");
+                        Console.WriteLine("Output file: " + dest + Path.DirectorySeparatorChar + Path.GetFileName(file) + ".xml");
                     }
                     else
                         Console.WriteLine("Error processing file: " + file + "\r\n <sen:Object> tag not found!");
